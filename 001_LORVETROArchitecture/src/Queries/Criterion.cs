@@ -6,15 +6,15 @@ namespace LORVETRO.Architecture.Queries
 {
     public enum CriteriaOperator
     {
-        NotApplicable,
-        Equal,
-        LessThanOrEqual,
-        GreaterThanOrEqual,
+        None,
+        EqualTo,
+        LessOrEqualTo,
+        GreaterOrEqualTo,
         LessThan,
         GreaterThan,
-        NotEqual,
+        NotEqualTo,
         Like,
-        SoundsLike,
+        IsLike,
         IsNull,
         IsNotNull
     }

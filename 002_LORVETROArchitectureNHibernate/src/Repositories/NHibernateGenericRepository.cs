@@ -323,16 +323,16 @@ namespace LORVETRO.Architecture.NHibernate.Repositories
 
             switch (attachMode)
             {
-                case AttachMode.Merge:
+                case AttachMode.UpdateDatabase:
                     T merged = session.Merge(entity);
                     session.Lock(merged, LockMode.None);
 
                     return merged;
-                case AttachMode.Update:
+                case AttachMode.UpdateEntity:
                     session.Lock(entity, LockMode.None);
                     session.Refresh(entity, LockMode.None);
                     break;
-                case AttachMode.Lock:
+                case AttachMode.NoUpdate:
                     session.Lock(entity, LockMode.None);
                     break;
                 default:

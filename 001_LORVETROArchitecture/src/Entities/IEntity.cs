@@ -1,0 +1,7 @@
+namespace LORVETRO.Architecture.Entities
+{
+    /// <summary>
+    /// An entity with a long Id.
+    /// </summary>
+    public interface IEntity : IGenericEntity<long> { }
+}

@@ -1,0 +1,7 @@
+namespace LORVETRO.Architecture.Utils.Log
+{
+    public interface ILogger
+    {
+        void Info(string message);
+    }
+}
