@@ -49,6 +49,12 @@ namespace LORVETRO.Architecture.Entities
         /// </summary>
         public static object FromString(System.Type idType, string id)
         {
+            if (typeof(IIdParsable).IsAssignableFrom(idType))
+            {
+                var rid = (IIdParsable)System.Activator.CreateInstance(idType);
+                rid.FromIdString(id);
+                return rid;
+            }
             if (idType.Is<long>())
                 return long.Parse(id);
             if (idType.Is<decimal>())

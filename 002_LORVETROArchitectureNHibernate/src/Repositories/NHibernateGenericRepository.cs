@@ -200,7 +200,7 @@ namespace LORVETRO.Architecture.NHibernate.Repositories
         {
             logService.Repository.Info(string.Format("Get Linq Provider {0}", GetTypeName<T>()));
 
-            throw new NotImplementedException("Not yet available with NH 3 it seems...");
+            return SessionProvider.GetSession().Query<T>();
         }
 
         #endregion Linq Query
@@ -308,6 +308,7 @@ namespace LORVETRO.Architecture.NHibernate.Repositories
 
         public T Detach(T entity)
         {
+            SessionProvider.GetSession().Evict(entity);
             return entity;
         }
 
