@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using LORVETRO.Architecture.Entities;
 using LORVETRO.Architecture.Logging;
@@ -76,7 +77,7 @@ namespace LORVETRO.Architecture.Tests
             }
         }
 
-        public static string Titles(System.Collections.Generic.IEnumerable<Novel> novels)
+        public static string Titles(IEnumerable<Novel> novels)
         {
             return string.Join(",", novels.Select(n => n.Title));
         }
