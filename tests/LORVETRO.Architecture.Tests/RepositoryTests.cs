@@ -79,6 +79,7 @@ namespace LORVETRO.Architecture.Tests
                 var page = Db.Novels.FindBy(query.Paginate(1, 1)).Single();
                 Assert.Equal("Robert", page.Title);
                 Assert.True(NHibernateUtil.IsInitialized(page.Author));
+                Assert.Equal(3, Db.Novels.CountBy(new Query<Novel>().Paginate(1, 1)));
                 Assert.Equal(1, Db.Novels.CountBy(new Query<Novel>().AddSubQuery(new Query<Novel>().Where(n => n.Pages, CriteriaOperator.LessThan, 150))));
             }
         }

@@ -37,6 +37,8 @@ namespace LORVETRO.Architecture.NHibernate.Queries
             var session = sessionProvider.GetSession();
             // Fetches are left out because a fetch join cannot be combined with a count select.
             var hqlQuery = CreateQuery("select count(*) from {0} e", query, typeof(T), session, true);
+            // The page's offset would skip the single count row, so the count starts at row 0.
+            hqlQuery.SetFirstResult(0);
 
             // HQL count(*) returns a 64-bit value, so it is read as Int64.
             return hqlQuery.UniqueResult<Int64>();
