@@ -35,7 +35,7 @@ namespace LORVETRO.Architecture.NHibernate.SessionManagement
         /// <summary>
         /// Cache estático de sessões usado quando não há contexto HTTP
         /// </summary>
-        private static readonly IDictionary CacheStore = new Hashtable();
+        private static readonly IDictionary CacheStore = Hashtable.Synchronized(new Hashtable());
 
         /// <summary>
         /// Recupera a sessão de acordo com o prefixo passado
