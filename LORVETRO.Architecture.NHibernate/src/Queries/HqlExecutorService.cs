@@ -71,7 +71,7 @@ namespace LORVETRO.Architecture.NHibernate.Queries
 
             if (query.Sort.Items.Count > 0)
             {
-                queryBuilder.Append(string.Format(" order by "));
+                queryBuilder.Append(" order by ");
                 var sortFields = from q in query.Sort.Items
                                  select
                                      string.Format("e.{0} {1}", Reflection.GetCombinedProperty(q.SortMember),

@@ -86,10 +86,8 @@ namespace LORVETRO.Architecture.NHibernate.Repositories
         {
             // The projection is read as long before casting to TId, so this only works when TId is
             // long.
-            TId id = SessionProvider.GetSession().CreateQuery("select max(e.Id)+1 from " + GetTypeName<T>() + " e").List<long>()
-                                                .Cast<TId>().Select(count => count).Max();
-
-            return id;
+            return SessionProvider.GetSession().CreateQuery("select max(e.Id)+1 from " + GetTypeName<T>() + " e").List<long>()
+                                                .Cast<TId>().Max();
         }
 
         public long GetCount()
@@ -98,9 +96,8 @@ namespace LORVETRO.Architecture.NHibernate.Repositories
            
             // count(*) yields a single long row. The Sum just unwraps it, giving 0 if no row comes
             // back.
-            var count = (long)SessionProvider.GetSession().CreateQuery("select count(*) from " + GetTypeName<T>() + " e").List<long>()
-                .Cast<long>().Select(count1 => count1).Sum();
-            return count;
+            return SessionProvider.GetSession().CreateQuery("select count(*) from " + GetTypeName<T>() + " e").List<long>()
+                .Sum();
         }
 
         /// <summary>
@@ -293,9 +290,7 @@ namespace LORVETRO.Architecture.NHibernate.Repositories
 
             if (!(proxiedEntity is INHibernateProxy)) return proxiedEntity;
 
-            // The cast goes through object because the compiler won't convert a type parameter
-            // directly to an interface it isn't constrained to.
-            var proxy = (INHibernateProxy)(object)proxiedEntity;
+            var proxy = (INHibernateProxy)proxiedEntity;
 
             return (T)proxy.HibernateLazyInitializer.GetImplementation();
         }
@@ -380,7 +375,7 @@ namespace LORVETRO.Architecture.NHibernate.Repositories
             var count = 0;
             foreach (var member in members)
             {
-                string property = ((Expression<Func<T, object>>)member.Member).GetCombinedProperty<T>();
+                string property = member.Member.GetCombinedProperty();
                 where += string.Format("_entity.{0} like :{1} and ", property, "val" + count);
                 count++;
             }
@@ -487,9 +482,8 @@ namespace LORVETRO.Architecture.NHibernate.Repositories
         {
             logService.Repository.Info("Get Total count " + type.Name);
 
-            var count = (long)SessionProvider.GetSession().CreateQuery("select count(*) from " + type.Name + " e").List<long>()
-                .Cast<long>().Select(count1 => count1).Sum();
-            return count;
+            return SessionProvider.GetSession().CreateQuery("select count(*) from " + type.Name + " e").List<long>()
+                .Sum();
         }
 
         public object GetRandom(Type type)
@@ -603,9 +597,7 @@ namespace LORVETRO.Architecture.NHibernate.Repositories
             avoidedProjectQuery = avoidedProjectQuery.Remove(avoidedProjectQuery.Length - 3);
             avoidedProjectQuery += ") ";
 
-            var result = (int)SessionProvider.GetSession().CreateQuery(avoidedProjectQuery).SetParameter("searchText", searchText.Replace('*', '%') + "%").UniqueResult<long>();
-
-            return result;
+            return (int)SessionProvider.GetSession().CreateQuery(avoidedProjectQuery).SetParameter("searchText", searchText.Replace('*', '%') + "%").UniqueResult<long>();
         }
 
         protected static string GetPropertyClause(string property)

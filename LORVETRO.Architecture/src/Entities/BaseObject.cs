@@ -43,8 +43,7 @@ namespace LORVETRO.Architecture.Entities
         {
             BaseObject compareTo = obj as BaseObject;
 
-            bool equalReferenced = ReferenceEquals(this, compareTo);
-            if (equalReferenced)
+            if (ReferenceEquals(this, compareTo))
                 return true;
 
             // The other object's type is read through GetTypeUnproxied, so that a proxy and the

@@ -59,8 +59,7 @@ namespace LORVETRO.Architecture.Entities
         /// <returns>True if the current instance are the same as the one compared to.</returns>
         public virtual bool Equals(IGenericEntity<TId> compareTo)
         {
-            bool equalReferenced = ReferenceEquals(this, compareTo);
-            if (equalReferenced)
+            if (ReferenceEquals(this, compareTo))
                 return true;
 
             if (compareTo == null || (!GetType().Equals(compareTo.GetTypeUnproxied())))

@@ -24,8 +24,7 @@ namespace LORVETRO.Architecture.Entities
             // handling.
             if (id is IIdParsable)
             {
-                var rid = (IIdParsable)id;
-                return rid.ToIdString();
+                return ((IIdParsable)id).ToIdString();
             }
             if(idType.Is<long>() || idType.Is<decimal>() || idType.Is<int>() || idType.Is<double>() || idType.Is<string>())
             {
@@ -74,9 +73,7 @@ namespace LORVETRO.Architecture.Entities
 
         public static T FromString<T>(string id)
         {
-            var idType = typeof(T);
-
-            return (T)FromString(idType, id);
+            return (T)FromString(typeof(T), id);
         }
     }
 }

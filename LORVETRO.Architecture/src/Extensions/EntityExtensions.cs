@@ -30,9 +30,7 @@ namespace LORVETRO.Architecture.Extensions
                 control.DataBindings.Remove(currentPropertyBinding);
 
             // Add a binding between the control's property and the properties
-            var propertyBinding = control.DataBindings.Add(controlPropertyName, entity, entityPropertyName);
-
-            return propertyBinding;
+            return control.DataBindings.Add(controlPropertyName, entity, entityPropertyName);
         }
 
         /// <summary>

@@ -60,9 +60,7 @@ namespace LORVETRO.Architecture.Queries
         internal static Criterion<T> Create
             (Expression<Func<T, object>> expression, object value, CriteriaOperator criteriaOperator)
         {
-            Criterion<T> criterion = new Criterion<T>(expression, value, criteriaOperator);
-
-            return criterion;
+            return new Criterion<T>(expression, value, criteriaOperator);
         }
 
         /// <summary>
@@ -75,9 +73,7 @@ namespace LORVETRO.Architecture.Queries
             if (criteriaOperator != CriteriaOperator.IsNull && criteriaOperator != CriteriaOperator.IsNotNull)
                 throw new Exception("A criteria without a value can only have an operator of IsNull or IsNotNull");
 
-            Criterion<T> criterion = new Criterion<T>(expression, null, criteriaOperator);
-
-            return criterion;
+            return new Criterion<T>(expression, null, criteriaOperator);
         }
         #endregion
     }
