@@ -23,7 +23,7 @@ namespace LORVETRO.Architecture.NHibernate.Persistence
             // factory.
             Configuration cfg = nHibernateConfigurator.Configure();
             var export = new SchemaExport(cfg);
-			// Script is written to the console and run against the database; drop is false, so the
+			// Script is written to the console and run against the database; justDrop is false, so the
 			// schema is dropped and then recreated, erasing existing data.
 			export.Execute(true, true, false);
         }

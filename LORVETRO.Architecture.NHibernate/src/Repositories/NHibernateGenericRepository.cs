@@ -560,22 +560,22 @@ namespace LORVETRO.Architecture.NHibernate.Repositories
             // returns every row in the requested order.
             if (!string.IsNullOrEmpty(searchText.Replace("*", string.Empty)))
             {
-                string avoidedProjectQuery = string.Format("select o from {0} o {1}where (", type, joins);
-                foreach (var str in propertiesList)
+                string query = string.Format("select o from {0} o {1}where (", type, joins);
+                foreach (var property in propertiesList)
                 {
-                    avoidedProjectQuery += GetPropertyClause(str);
+                    query += GetPropertyClause(property);
                 }
                 // Drops the trailing "or " left by the last GetPropertyClause.
-                avoidedProjectQuery = avoidedProjectQuery.Remove(avoidedProjectQuery.Length - 3);
-                avoidedProjectQuery += ") ";
-                avoidedProjectQuery += string.Format("order by o.{0} {1}", orderByProperty, direction);
-                return SessionProvider.GetSession().CreateQuery(avoidedProjectQuery).SetParameter("searchText", searchText.Replace('*', '%') + "%").SetFirstResult(firstResult).SetMaxResults(maxResult).List();
+                query = query.Remove(query.Length - 3);
+                query += ") ";
+                query += string.Format("order by o.{0} {1}", orderByProperty, direction);
+                return SessionProvider.GetSession().CreateQuery(query).SetParameter("searchText", searchText.Replace('*', '%') + "%").SetFirstResult(firstResult).SetMaxResults(maxResult).List();
             }
             else
             {
-                string avoidedProjectQuery = string.Format("select o from {0} o {1} ", type, joins);
-                avoidedProjectQuery += string.Format("order by o.{0} {1}", orderByProperty, direction);
-                return SessionProvider.GetSession().CreateQuery(avoidedProjectQuery).SetFirstResult(firstResult).SetMaxResults(maxResult).List();
+                string query = string.Format("select o from {0} o {1} ", type, joins);
+                query += string.Format("order by o.{0} {1}", orderByProperty, direction);
+                return SessionProvider.GetSession().CreateQuery(query).SetFirstResult(firstResult).SetMaxResults(maxResult).List();
             }
         }
 
@@ -589,15 +589,15 @@ namespace LORVETRO.Architecture.NHibernate.Repositories
 
             string joins = GetJoins(propertiesToSearchOn, string.Empty);
 
-            string avoidedProjectQuery = string.Format("select count(o.id) from {0} o {1}where (", CheckIdentifier(type), joins);
-            foreach (var str in propertiesList)
+            string query = string.Format("select count(o.id) from {0} o {1}where (", CheckIdentifier(type), joins);
+            foreach (var property in propertiesList)
             {
-                avoidedProjectQuery += GetPropertyClause(str);
+                query += GetPropertyClause(property);
             }
-            avoidedProjectQuery = avoidedProjectQuery.Remove(avoidedProjectQuery.Length - 3);
-            avoidedProjectQuery += ") ";
+            query = query.Remove(query.Length - 3);
+            query += ") ";
 
-            return (int)SessionProvider.GetSession().CreateQuery(avoidedProjectQuery).SetParameter("searchText", searchText.Replace('*', '%') + "%").UniqueResult<long>();
+            return (int)SessionProvider.GetSession().CreateQuery(query).SetParameter("searchText", searchText.Replace('*', '%') + "%").UniqueResult<long>();
         }
 
         protected static string GetPropertyClause(string property)
@@ -669,11 +669,11 @@ namespace LORVETRO.Architecture.NHibernate.Repositories
 
             for (var i = 0; i < props.Count - 1; i++)
             {
-                var t = RecomposeProperty(property, i);
+                var path = RecomposeProperty(property, i);
 
-                if (!joins.Contains(t))
+                if (!joins.Contains(path))
                 {
-                    joins.Add(t);
+                    joins.Add(path);
                 }
             }
         }
